@@ -29,9 +29,9 @@ namespace UploadToMobileDevice
             _copyCanceled = false;
             
             string rootDirectory = new DirectoryInfo(sourceDirectory).Name;
-            // Cut point for relative paths. For "C:\Maps\Kit\" it is 11, so "C:\Maps\Kit\Sub"
-            // leaves "\Sub".
-            int makingRelative = sourceDirectory.TrimEnd('\\').Length;
+            // Cut point for relative paths. For "C:\Maps\Kit\" (or "/Maps/Kit/") it is 11 (9), so
+            // "C:\Maps\Kit\Sub" leaves "\Sub" (and "/Maps/Kit/Sub" leaves "/Sub").
+            int makingRelative = sourceDirectory.TrimEnd('\\', '/').Length;
 
             var files = Directory.EnumerateFiles(sourceDirectory, "*.*", SearchOption.AllDirectories).ToList();
             // Sizes are summed before any copy so progress can be reset to a known total first.
@@ -51,8 +51,8 @@ namespace UploadToMobileDevice
                     var hostFile = files[i];
 
                     // Device paths keep the source folder's own name: "C:\Maps\Kit\Sub\a.cpg"
-                    // gives "Kit/Sub".
-                    string sourceFolder = Path.Combine(rootDirectory, Path.GetDirectoryName(hostFile).Substring(makingRelative).TrimStart('\\')).Replace("\\", "/");
+                    // (or "/Maps/Kit/Sub/a.cpg") gives "Kit/Sub".
+                    string sourceFolder = Path.Combine(rootDirectory, Path.GetDirectoryName(hostFile).Substring(makingRelative).TrimStart('\\', '/')).Replace("\\", "/");
                     CreateDirectoryOnDevice(sourceFolder);
 
                     string deviceFile = Path.Combine(sourceFolder, Path.GetFileName(hostFile)).Replace("\\", "/");
