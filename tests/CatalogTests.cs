@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -11,11 +12,16 @@ namespace Tests
     /// </summary>
     public class CatalogTests
     {
-        readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        readonly string _folder = NewFolder();
 
-        internal static string Run(string exe, params string[] args)
+        internal static string NewFolder()
         {
-            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        }
+
+        internal static string Run(string program, params string[] args)
+        {
+            var info = new ProcessStartInfo(program, string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -30,7 +36,8 @@ namespace Tests
 
         string Catalog(params string[] args)
         {
-            return Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Catalog4.exe"), args);
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Catalog4.exe");
+            return Run("mono", new[] { exe }.Concat(args).ToArray());
         }
 
         string Write(string name, string text)

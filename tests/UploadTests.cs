@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MtpSharp;
+using UploadToMobileDevice;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Uploads through the program's own classes over the stand-ins: phones are folders under
+    /// MTP_DEVICES (Android) and IOS_DEVICES (iPhone).
+    /// </summary>
+    public class UploadTests
+    {
+        static readonly string AndroidDevices = CatalogTests.NewFolder();
+        static readonly string IOSDevices = CatalogTests.NewFolder();
+        static readonly List<string> Connected = new List<string>();
+        static readonly List<string> Disconnected = new List<string>();
+
+        static UploadTests()
+        {
+            Environment.SetEnvironmentVariable("MTP_DEVICES", AndroidDevices);
+            Environment.SetEnvironmentVariable("IOS_DEVICES", IOSDevices);
+            MobileDeviceManager.Connected += device => { lock (Connected) Connected.Add(device.DeviceName); };
+            MobileDeviceManager.Disconnected += device => { lock (Connected) Disconnected.Add(device.DeviceName); };
+            MobileDeviceManager.Connect();
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            lock (Connected)
+                Assert.True(condition());
+        }
+
+        static void PlugAndUnplug(string devices)
+        {
+            var name = Guid.NewGuid().ToString();
+            Directory.CreateDirectory(Path.Combine(devices, name, "Storage"));
+            WaitFor(() => Connected.Contains(name));
+            Directory.Delete(Path.Combine(devices, name), true);
+            WaitFor(() => Disconnected.Contains(name));
+        }
+
+        /// <summary>
+        /// A kit folder named Kit; each file is "relative/path:size".
+        /// </summary>
+        static string NewKit(params string[] files)
+        {
+            var kit = Path.Combine(CatalogTests.NewFolder(), "Kit");
+            foreach (var file in files)
+            {
+                var parts = file.Split(':');
+                var path = Path.Combine(kit, parts[0]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, Enumerable.Range(0, int.Parse(parts[1])).Select(i => (byte)(i * 7)).ToArray());
+            }
+            return kit;
+        }
+
+        /// <summary>
+        /// A new Android phone with one storage, whose app folder HasBasicKit makes.
+        /// </summary>
+        static MobildeDevice_Android NewAndroid(out string target)
+        {
+            var name = Guid.NewGuid().ToString();
+            var storage = Directory.CreateDirectory(Path.Combine(AndroidDevices, name, "Internal storage")).FullName;
+            var device = new MobildeDevice_Android(new DeviceManager().Cast<Device>().Single(d => d.Name == name));
+            Assert.False(device.HasBasicKit("Kit"));
+            target = Path.Combine(storage, device.TargetFolder, "Kit");
+            return device;
+        }
+
+        static void AssertSameFile(string expected, string actual)
+        {
+            Assert.Equal(File.ReadAllBytes(expected), File.ReadAllBytes(actual));
+        }
+
+        [Fact]
+        public void Android_phone_is_listed_while_plugged()
+        {
+            PlugAndUnplug(AndroidDevices);
+        }
+
+        [Fact]
+        public void Android_receives_kit_with_subfolders()
+        {
+            string target;
+            var device = NewAndroid(out target);
+            var kit = NewKit("a.bin:100", "Sub/b.bin:50", "Sub/c.cpg:3");
+            long copied = 0;
+            device.CopyProgress += bytes => copied += bytes;
+
+            // A trailing separator, as a path may be typed.
+            device.CopyToDevice(kit + "/");
+
+            Assert.True(device.HasBasicKit("Kit"));
+            AssertSameFile(Path.Combine(kit, "a.bin"), Path.Combine(target, "a.bin"));
+            AssertSameFile(Path.Combine(kit, "Sub", "b.bin"), Path.Combine(target, "Sub", "b.bin"));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(kit, "Sub", "c.cpg")).Concat(new byte[8]),
+                File.ReadAllBytes(Path.Combine(target, "Sub", "c.cpg")));
+            Assert.Equal(153, copied);
+        }
+
+        [Fact]
+        public void Android_small_file_fails_into_log_and_the_others_copy()
+        {
+            string target;
+            var device = NewAndroid(out target);
+            var kit = NewKit("small.txt:8", "big.bin:9");
+
+            var error = Assert.Throws<Exception>(() => device.CopyToDevice(kit));
+
+            var log = File.ReadAllText(error.Message.Substring(error.Message.LastIndexOf(' ') + 1));
+            Assert.Contains("small.txt", log);
+            Assert.DoesNotContain("big.bin", log);
+            Assert.True(File.Exists(Path.Combine(target, "big.bin")));
+        }
+
+        [Fact]
+        public void Android_cancel_stops_between_files()
+        {
+            string target;
+            var device = NewAndroid(out target);
+            device.CopyProgress += bytes => device.RequestCancelCopy();
+
+            device.CopyToDevice(NewKit("a.bin:100", "b.bin:100", "c.bin:100"));
+
+            Assert.Single(Directory.GetFiles(target));
+        }
+
+        [Fact]
+        public void Automatic_mode_uploads_and_exits()
+        {
+            var devices = CatalogTests.NewFolder();
+            var target = Path.Combine(devices, "Phone", "Storage", new MobildeDevice_Android(null).TargetFolder);
+            Directory.CreateDirectory(target);
+            var kit = NewKit("a.bin:100", "Sub/b.bin:50");
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UploadToMobileDevice.exe");
+
+            CatalogTests.Run("env", "MTP_DEVICES=" + devices, "timeout", "120", "xvfb-run", "-a", "mono", exe, kit, "auto");
+
+            AssertSameFile(Path.Combine(kit, "a.bin"), Path.Combine(target, "Kit", "a.bin"));
+            AssertSameFile(Path.Combine(kit, "Sub", "b.bin"), Path.Combine(target, "Kit", "Sub", "b.bin"));
+        }
+    }
+}
