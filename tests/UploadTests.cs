@@ -17,14 +17,14 @@ namespace Tests
     {
         static readonly string AndroidDevices = CatalogTests.NewFolder();
         static readonly string IOSDevices = CatalogTests.NewFolder();
-        static readonly List<string> Connected = new List<string>();
+        static readonly Dictionary<string, MobileDevice> Connected = new Dictionary<string, MobileDevice>();
         static readonly List<string> Disconnected = new List<string>();
 
         static UploadTests()
         {
             Environment.SetEnvironmentVariable("MTP_DEVICES", AndroidDevices);
             Environment.SetEnvironmentVariable("IOS_DEVICES", IOSDevices);
-            MobileDeviceManager.Connected += device => { lock (Connected) Connected.Add(device.DeviceName); };
+            MobileDeviceManager.Connected += device => { lock (Connected) Connected[device.DeviceName] = device; };
             MobileDeviceManager.Disconnected += device => { lock (Connected) Disconnected.Add(device.DeviceName); };
             MobileDeviceManager.Connect();
         }
@@ -37,11 +37,21 @@ namespace Tests
                 Assert.True(condition());
         }
 
+        /// <summary>
+        /// Plugs in a device folder and returns what MobileDeviceManager raised for it.
+        /// </summary>
+        static MobileDevice Plug(string devices, string name)
+        {
+            Directory.CreateDirectory(Path.Combine(devices, name));
+            WaitFor(() => Connected.ContainsKey(name));
+            lock (Connected)
+                return Connected[name];
+        }
+
         static void PlugAndUnplug(string devices)
         {
             var name = Guid.NewGuid().ToString();
-            Directory.CreateDirectory(Path.Combine(devices, name, "Storage"));
-            WaitFor(() => Connected.Contains(name));
+            Plug(devices, name);
             Directory.Delete(Path.Combine(devices, name), true);
             WaitFor(() => Disconnected.Contains(name));
         }
@@ -84,6 +94,56 @@ namespace Tests
         public void Android_phone_is_listed_while_plugged()
         {
             PlugAndUnplug(AndroidDevices);
+        }
+
+        [Fact]
+        public void IPhone_is_listed_while_plugged()
+        {
+            PlugAndUnplug(IOSDevices);
+        }
+
+        static MobileDevice NewIPhone(out string folder)
+        {
+            var name = Guid.NewGuid().ToString();
+            var device = Plug(IOSDevices, name);
+            Assert.False(device.HasBasicKit("Kit"));
+            folder = Path.Combine(IOSDevices, name);
+            return device;
+        }
+
+        /// <summary>
+        /// The kit lands in Documents of the app's container, the one folder in the device's.
+        /// </summary>
+        static string KitOnIPhone(string folder)
+        {
+            return Path.Combine(Directory.GetDirectories(folder).Single(), "Documents", "Kit");
+        }
+
+        [Fact]
+        public void IPhone_receives_kit_with_subfolders()
+        {
+            string folder;
+            var device = NewIPhone(out folder);
+            var kit = NewKit("a.bin:70000", "Sub/b.bin:50");
+
+            device.CopyToDevice(kit);
+
+            Assert.True(device.HasBasicKit("Kit"));
+            var target = KitOnIPhone(folder);
+            AssertSameFile(Path.Combine(kit, "a.bin"), Path.Combine(target, "a.bin"));
+            AssertSameFile(Path.Combine(kit, "Sub", "b.bin"), Path.Combine(target, "Sub", "b.bin"));
+        }
+
+        [Fact]
+        public void IPhone_cancel_stops_within_the_file()
+        {
+            string folder;
+            var device = NewIPhone(out folder);
+            device.CopyProgress += bytes => device.RequestCancelCopy();
+
+            device.CopyToDevice(NewKit("a.bin:200000", "b.bin:100"));
+
+            Assert.Equal(65536, Directory.GetFiles(KitOnIPhone(folder)).Sum(file => new FileInfo(file).Length));
         }
 
         [Fact]
@@ -142,7 +202,7 @@ namespace Tests
             var kit = NewKit("a.bin:100", "Sub/b.bin:50");
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UploadToMobileDevice.exe");
 
-            CatalogTests.Run("env", "MTP_DEVICES=" + devices, "timeout", "120", "xvfb-run", "-a", "mono", exe, kit, "auto");
+            CatalogTests.Run("env", "MTP_DEVICES=" + devices, "IOS_DEVICES=", "timeout", "120", "xvfb-run", "-a", "mono", exe, kit, "auto");
 
             AssertSameFile(Path.Combine(kit, "a.bin"), Path.Combine(target, "Kit", "a.bin"));
             AssertSameFile(Path.Combine(kit, "Sub", "b.bin"), Path.Combine(target, "Kit", "Sub", "b.bin"));

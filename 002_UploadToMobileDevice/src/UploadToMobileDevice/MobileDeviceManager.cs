@@ -37,7 +37,8 @@ namespace UploadToMobileDevice
 
         public static void Connect()
         {
- 
+            if (iOSSupportDetected == iOSSupport.Yes)
+                ConnectToIPhone();
             androidTimer.Elapsed += androidTimer_Elapsed;
             androidTimer.AutoReset = false;
             androidTimer.Start();

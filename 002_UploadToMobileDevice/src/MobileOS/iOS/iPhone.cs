@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using UploadToMobileDevice;
 
 namespace MobileOS.iOS
@@ -11,10 +12,6 @@ namespace MobileOS.iOS
     {
         public enum ConnectMode { HouseArrest }
 
-        /// <summary>
-        /// Held so that the delegate the library calls back is not collected.
-        /// </summary>
-        readonly DeviceNotificationCallback _notificationCallback;
         void* _device;
         void* _afc;
         bool _connected;
@@ -28,9 +25,12 @@ namespace MobileOS.iOS
 
         public iPhone()
         {
-            _notificationCallback = NotifyCallback;
+            DeviceNotificationCallback callback = NotifyCallback;
+            // The library calls back for the life of the program, and nothing else may hold this
+            // object: the delegate, and this object with it, must never be collected.
+            GCHandle.Alloc(callback);
             void* notification;
-            Check(MobileDevice.AMDeviceNotificationSubscribe(_notificationCallback, 0, 0, null, out notification), "AMDeviceNotificationSubscribe");
+            Check(MobileDevice.AMDeviceNotificationSubscribe(callback, 0, 0, null, out notification), "AMDeviceNotificationSubscribe");
         }
 
         void NotifyCallback(ref AMDeviceNotificationCallbackInfo callbackInfo)
