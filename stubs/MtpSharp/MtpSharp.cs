@@ -24,11 +24,14 @@ namespace MtpSharp
         }
     }
 
-    public class Device : IDisposable, IEnumerable
+    /// <summary>
+    /// A device or a storage: a folder or a file, by its path.
+    /// </summary>
+    public abstract class FolderEntry : IDisposable
     {
-        readonly string _path;
+        protected readonly string _path;
 
-        internal Device(string path)
+        internal FolderEntry(string path)
         {
             _path = path;
         }
@@ -36,6 +39,17 @@ namespace MtpSharp
         public string Name
         {
             get { return Path.GetFileName(_path); }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class Device : FolderEntry, IEnumerable
+    {
+        internal Device(string path) : base(path)
+        {
         }
 
         /// <summary>
@@ -55,24 +69,12 @@ namespace MtpSharp
         {
             return Directory.GetDirectories(Id).OrderBy(d => d).Select(d => new Storage(d)).GetEnumerator();
         }
-
-        public void Dispose()
-        {
-        }
     }
 
-    public class Storage : IDisposable, IEnumerable
+    public class Storage : FolderEntry, IEnumerable
     {
-        readonly string _path;
-
-        internal Storage(string path)
+        internal Storage(string path) : base(path)
         {
-            _path = path;
-        }
-
-        public string Name
-        {
-            get { return Path.GetFileName(_path); }
         }
 
         public bool isFolder()
@@ -96,10 +98,6 @@ namespace MtpSharp
         public void InsertFile(string hostPath)
         {
             File.Copy(hostPath, Path.Combine(_path, Path.GetFileName(hostPath)), true);
-        }
-
-        public void Dispose()
-        {
         }
     }
 }
