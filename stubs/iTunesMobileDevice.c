@@ -161,11 +161,11 @@ int AFCDirectoryOpen(const char *connection, const char *path, DIR **directory)
 
 int AFCDirectoryClose(const char *connection, DIR *directory) { return closedir(directory) == 0 ? 0 : ERROR; }
 
-/* Mode 3 writes a new file; the others read. */
+/* Only writing a new file (mode 3) is called. */
 int AFCFileRefOpen(const char *connection, const char *path, unsigned long long mode, long long *file)
 {
     char *full = afc_path(connection, path);
-    FILE *stream = fopen(full, mode == 3 ? "wb" : "rb");
+    FILE *stream = fopen(full, "wb");
     free(full);
     *file = (long long)(size_t)stream;
     return stream ? 0 : ERROR;
