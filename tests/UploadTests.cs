@@ -197,8 +197,9 @@ namespace Tests
         public void Automatic_mode_uploads_and_exits()
         {
             var devices = CatalogTests.NewFolder();
+            // A phone without the app folder: the upload makes it.
+            Directory.CreateDirectory(Path.Combine(devices, "Phone", "Storage"));
             var target = Path.Combine(devices, "Phone", "Storage", new MobildeDevice_Android(null).TargetFolder);
-            Directory.CreateDirectory(target);
             var kit = NewKit("a.bin:100", "Sub/b.bin:50");
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UploadToMobileDevice.exe");
 

@@ -154,8 +154,9 @@ namespace UploadToMobileDevice
             {
                 _copiedBytes += bytesCopied;
                 lblProgress.Text = string.Format(Properties.Resources.CopyProgress, _copiedBytes, _totalBytes, SelectedDevice.TargetFolder);
-                // Percentage of bytes done: 3 MB of 12 MB gives 25.
-                progressBar.Value = (int)((_copiedBytes * 100) / _totalBytes);
+                // Percentage of bytes done: 3 MB of 12 MB gives 25. A kit of empty files stays at 0.
+                if (_totalBytes > 0)
+                    progressBar.Value = (int)((_copiedBytes * 100) / _totalBytes);
             });
         }
 

@@ -30,6 +30,8 @@ namespace UploadToMobileDevice
 
         protected override void CreateDirectoryOnDevice(string remoteFolder)
         {
+            // Automatic mode skips HasBasicKit, so the app folder may not exist yet.
+            CreateTEStorage();
             CreateDirectoryInStorageRecursive(TEStorage, remoteFolder);
         }
 
@@ -60,7 +62,7 @@ namespace UploadToMobileDevice
 
         void CreateTEStorage()
         {
-            // Creates the app folder first so TEStorage is not null when HasBasicKit checks it.
+            // Creates the app folder first so TEStorage is not null when HasBasicKit or the copy uses it.
             if (TEStorage == null)
                 CreateDirectoryInStorageRecursive(Android.Cast<MtpSharp.Storage>().First(),
                     "com.skyline.terraexplorer/files");
@@ -92,8 +94,14 @@ namespace UploadToMobileDevice
                     using (var f = new FileStream(tmpFile, FileMode.Append))
                         f.Write(new byte[8], 0, 8);
 
-                    targetFolder.InsertFile(tmpFile);
-                    File.Delete(tmpFile);
+                    try
+                    {
+                        targetFolder.InsertFile(tmpFile);
+                    }
+                    finally
+                    {
+                        File.Delete(tmpFile);
+                    }
                 }
                 else
                 {

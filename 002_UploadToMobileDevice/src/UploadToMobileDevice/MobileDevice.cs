@@ -24,7 +24,7 @@ namespace UploadToMobileDevice
 
         public void CopyToDevice(string sourceDirectory)
         {
-            var failLogFile = Path.ChangeExtension(Path.GetTempFileName(), ".log");
+            var failLogFile = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Path.GetRandomFileName(), ".log"));
             bool failCopy = false;
             _copyCanceled = false;
             
