@@ -28,7 +28,7 @@ namespace Catalog4
 				}
 				// Extension decides the handler; an unknown extension yields null and prints
 				// nothing.
-				ICommandHandler handler = GetFileDetails(args[0]); 
+				ICommandHandler handler = GetCommandHandler(args[0]); 
                 if (handler != null)
                 {
                     Console.WriteLine(handler.Execute());
@@ -48,7 +48,7 @@ namespace Catalog4
         /// Возвращает обработчик для файла; либо <b>null</b>,
         /// если расширение файла не поддерживается приложением.
         /// </returns>
-       private static ICommandHandler GetFileDetails(string file)
+       private static ICommandHandler GetCommandHandler(string file)
        {
            // Comparison is case-insensitive, so ".3DML" and ".3dml" both match.
            switch (Path.GetExtension(file).ToLowerInvariant())
