@@ -20,11 +20,10 @@ namespace UploadToMobileDevice
             try
             {
                 // Set the correct culture (according to the registry language id)
-                using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Skyline\TerraExplorer Globals"))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Skyline\TerraExplorer Globals"))
                 {
                     int langID = int.Parse(key.GetValue("LanguageId", "1033").ToString());
-                    var ci = new System.Globalization.CultureInfo(langID);
-                    System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
+                    Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(langID);
                 }
             }
             catch { }
@@ -42,7 +41,7 @@ namespace UploadToMobileDevice
                 txtSourcePath.Text = args[1];
             standaloneMode = args.Length < 3;
 
-            MobileDeviceManager.ConnectedDelegate _connectedDelegate = device =>
+            MobileDeviceManager.Connected += device =>
                 ExecuteOnUIThread(() =>
                     {
                         comboDevices.Items.Add(device);
@@ -51,9 +50,8 @@ namespace UploadToMobileDevice
                         if (!standaloneMode)
                             ThreadPool.QueueUserWorkItem(_ => ExecuteOnUIThread(() => btnUpload.PerformClick()));
                     });
-            MobileDeviceManager.Connected += _connectedDelegate;
 
-            MobileDeviceManager.ConnectedDelegate _disconnectedDelegate = device =>
+            MobileDeviceManager.Disconnected += device =>
                 ExecuteOnUIThread(() =>
                     {
                         // Remove matches by Equals (DeviceId), so the new disconnect wrapper
@@ -64,7 +62,6 @@ namespace UploadToMobileDevice
                         panelInput.Enabled = true;
                         panelProgress.Visible = false;
                     });
-            MobileDeviceManager.Disconnected += _disconnectedDelegate;
 
             MobileDeviceManager.Connect();
         }
@@ -98,10 +95,9 @@ namespace UploadToMobileDevice
             string sourceDirectory = string.Empty;
             try
             {
-                System.IO.DirectoryInfo df = new System.IO.DirectoryInfo(txtSourcePath.Text);
                 // Only the folder's name is used for the existing-kit check. An invalid path is
                 // reported and stops the upload.
-                sourceDirectory = df.Name;
+                sourceDirectory = new System.IO.DirectoryInfo(txtSourcePath.Text).Name;
             }
             catch (Exception ex)
             {
@@ -110,7 +106,7 @@ namespace UploadToMobileDevice
             }
             if (standaloneMode && SelectedDevice.HasBasicKit(sourceDirectory))
             {
-                if (System.Windows.Forms.MessageBox.Show(UploadToMobileDevice.Properties.Resources.OfflineKitExists, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.No)
+                if (MessageBox.Show(Properties.Resources.OfflineKitExists, Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                     return;
             }
 
@@ -135,7 +131,7 @@ namespace UploadToMobileDevice
                 else if (!_canceled)
                 {
                     if (standaloneMode)
-                        MessageBox.Show(UploadToMobileDevice.Properties.Resources.Finished);
+                        MessageBox.Show(Properties.Resources.Finished);
                     else
                         Application.Exit();
                 }

@@ -1,6 +1,5 @@
 using System.IO;
 using MobileOS.iOS;
-using UploadToMobileDevice;
 
 namespace UploadToMobileDevice
 {

@@ -32,7 +32,7 @@ namespace UploadToMobileDevice
         /// pass that throws still schedules the next one. Events are raised on a thread-pool
         /// thread, so UI listeners must marshal.
         /// </summary>
-        static Timer androidTimer = new System.Timers.Timer(1000);
+        static Timer androidTimer = new Timer(1000);
         static List<MobildeDevice_Android> _connectedAndroidDevices = new List<MobildeDevice_Android>();
 
         public static void Connect()
@@ -58,10 +58,10 @@ namespace UploadToMobileDevice
         static void ConnectToIPhone()
         {
             var ip = new iPhone();
-            ip.Connect += (sender, e) => _connected(new UploadToMobileDevice.MobildeDevice_iOS(ip));
+            ip.Connect += (sender, e) => _connected(new MobildeDevice_iOS(ip));
             // A new wrapper is raised on disconnect; listeners match it to the earlier one through
             // Equals, which compares DeviceId.
-            ip.Disconnect += (sender, e) => _disconnected(new UploadToMobileDevice.MobildeDevice_iOS(ip));
+            ip.Disconnect += (sender, e) => _disconnected(new MobildeDevice_iOS(ip));
         }
 
         

@@ -1,4 +1,3 @@
-using MobileOS.iOS;
 using System.Runtime.InteropServices;
 using System;
 
