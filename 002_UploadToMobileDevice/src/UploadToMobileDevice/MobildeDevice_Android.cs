@@ -12,12 +12,12 @@ namespace UploadToMobileDevice
     {
         Device Android { get; set; }
 
-        public MtpSharp.Storage TEStorage
+        public Storage TEStorage
         {
             get
             {
                 // Walked from the root on each access. Null while the app folder does not exist.
-                return FindStorage(Android.Cast<MtpSharp.Storage>().First(),
+                return FindStorage(Android.Cast<Storage>().First(),
                     "com.skyline.terraexplorer/files");
             }
         }
@@ -25,7 +25,7 @@ namespace UploadToMobileDevice
 
         public MobildeDevice_Android(Device android)
         {
-            this.Android = android;
+            Android = android;
         }
 
         protected override void CreateDirectoryOnDevice(string remoteFolder)
@@ -35,7 +35,7 @@ namespace UploadToMobileDevice
             CreateDirectoryInStorageRecursive(TEStorage, remoteFolder);
         }
 
-        MtpSharp.Storage CreateDirectoryInStorage(MtpSharp.Storage storage, string name)
+        Storage CreateDirectoryInStorage(Storage storage, string name)
         {
             // Looked up again after creation to get a handle to the new folder.
             if (!HasFolder(storage, name))
@@ -44,7 +44,7 @@ namespace UploadToMobileDevice
             return FindStorage(storage, name);
         }
 
-        void CreateDirectoryInStorageRecursive(MtpSharp.Storage storage, string directory)
+        void CreateDirectoryInStorageRecursive(Storage storage, string directory)
         {
             if (directory == String.Empty)
                 return;
@@ -53,7 +53,7 @@ namespace UploadToMobileDevice
             // the recursion.
             string[] parts = directory.Split(new char[] { '/', '\\' });
             string rootDirectory = parts.FirstOrDefault();
-            var nextStorage = storage.Cast<MtpSharp.Storage>().FirstOrDefault(s => s.Name.Equals(rootDirectory, StringComparison.OrdinalIgnoreCase));
+            var nextStorage = storage.Cast<Storage>().FirstOrDefault(s => s.Name.Equals(rootDirectory, StringComparison.OrdinalIgnoreCase));
             if (nextStorage == null)
                 nextStorage = CreateDirectoryInStorage(storage, rootDirectory);
 
@@ -64,7 +64,7 @@ namespace UploadToMobileDevice
         {
             // Creates the app folder first so TEStorage is not null when HasBasicKit or the copy uses it.
             if (TEStorage == null)
-                CreateDirectoryInStorageRecursive(Android.Cast<MtpSharp.Storage>().First(),
+                CreateDirectoryInStorageRecursive(Android.Cast<Storage>().First(),
                     "com.skyline.terraexplorer/files");
         }
 
@@ -74,19 +74,19 @@ namespace UploadToMobileDevice
             return HasFolder(TEStorage, name);
         }
 
-        bool HasFolder(MtpSharp.Storage storage, string name)
+        bool HasFolder(Storage storage, string name)
         {
-            return storage.Cast<MtpSharp.Storage>().Any(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && s.isFolder());
+            return storage.Cast<Storage>().Any(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && s.isFolder());
         }
 
         protected override void CopyFileToDevice(string sourceFile, string deviceFilePath, CopyProgressDelegate copyProgress, CancelDelegate cancelDelegate)
         {
             // On Windows this yields "Kit\Sub". FindStorage splits on both separators, so it still
             // resolves.
-            string sourceFolder = Path.GetDirectoryName(deviceFilePath);
+            string deviceFolder = Path.GetDirectoryName(deviceFilePath);
 
             long fileSize = new FileInfo(sourceFile).Length;
-            using (var targetFolder = FindStorage(TEStorage, sourceFolder))
+            using (var targetFolder = FindStorage(TEStorage, deviceFolder))
                 if (sourceFile.EndsWith(".cpg", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string tmpFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(sourceFile));
@@ -114,14 +114,14 @@ namespace UploadToMobileDevice
             copyProgress(fileSize);
         }
 
-        MtpSharp.Storage FindStorage(MtpSharp.Storage rootStorage, string directory)
+        Storage FindStorage(Storage rootStorage, string directory)
         {
             if (directory == String.Empty)
                 return rootStorage;
 
             string[] parts = directory.Split(new char[] { '/', '\\' });
             string rootDirectory = parts.FirstOrDefault();
-            foreach (MtpSharp.Storage storage in rootStorage)
+            foreach (Storage storage in rootStorage)
             {
                 if (storage.Name.Equals(rootDirectory, StringComparison.OrdinalIgnoreCase))
                     return FindStorage(storage, string.Join("/", parts.Skip(1)));

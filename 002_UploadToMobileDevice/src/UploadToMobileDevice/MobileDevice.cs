@@ -31,7 +31,7 @@ namespace UploadToMobileDevice
             string rootDirectory = new DirectoryInfo(sourceDirectory).Name;
             // Cut point for relative paths. For "C:\Maps\Kit\" (or "/Maps/Kit/") it is 11 (9), so
             // "C:\Maps\Kit\Sub" leaves "\Sub" (and "/Maps/Kit/Sub" leaves "/Sub").
-            int makingRelative = sourceDirectory.TrimEnd('\\', '/').Length;
+            int relativeStart = sourceDirectory.TrimEnd('\\', '/').Length;
 
             var files = Directory.EnumerateFiles(sourceDirectory, "*.*", SearchOption.AllDirectories).ToList();
             // Sizes are summed before any copy so progress can be reset to a known total first.
@@ -52,10 +52,10 @@ namespace UploadToMobileDevice
 
                     // Device paths keep the source folder's own name: "C:\Maps\Kit\Sub\a.cpg"
                     // (or "/Maps/Kit/Sub/a.cpg") gives "Kit/Sub".
-                    string sourceFolder = Path.Combine(rootDirectory, Path.GetDirectoryName(hostFile).Substring(makingRelative).TrimStart('\\', '/')).Replace("\\", "/");
-                    CreateDirectoryOnDevice(sourceFolder);
+                    string deviceFolder = Path.Combine(rootDirectory, Path.GetDirectoryName(hostFile).Substring(relativeStart).TrimStart('\\', '/')).Replace("\\", "/");
+                    CreateDirectoryOnDevice(deviceFolder);
 
-                    string deviceFile = Path.Combine(sourceFolder, Path.GetFileName(hostFile)).Replace("\\", "/");
+                    string deviceFile = Path.Combine(deviceFolder, Path.GetFileName(hostFile)).Replace("\\", "/");
                     CopyFileToDevice(hostFile, deviceFile, CopyProgress, () => _copyCanceled);
                 }
                 catch (Exception e)
@@ -76,13 +76,13 @@ namespace UploadToMobileDevice
 
         public override bool Equals(object obj)
         {
-            var device2 = obj as MobileDevice;
-            if (device2 == null)
+            var other = obj as MobileDevice;
+            if (other == null)
                 return false;
 
             // Equality is by DeviceId only, which lets connect and disconnect wrappers of one
             // device match.
-            return this.DeviceId == device2.DeviceId;
+            return DeviceId == other.DeviceId;
         }
 
         public override string ToString()
